@@ -454,6 +454,7 @@ namespace ZavrsniRad
                     populationNumber = _populationNumber;
                     nnDesign = _nnDesign;
                     geneLength = _geneLength;
+                    mutationRate = _mutationRate;
 
                     food.Clear();
                     entitys.Clear();
