@@ -9,12 +9,15 @@ namespace ZavrsniRad.Tests
     {
         static readonly List<int> Design = new List<int> { 3, 2 };
 
-        static List<BitArray[][]> Filled(bool bit) => new List<BitArray[][]>
-        {
-            Enumerable.Range(0, 3).Select(_ => Enumerable.Range(0, 2).Select(__ => new BitArray(8, bit)).ToArray()).ToArray()
-        };
+        /// <summary>A chromosome of the layout of design whose bits are all set to bit.</summary>
+        internal static List<BitArray[][]> Chromosome(List<int> design, int geneLength, bool bit) =>
+            Enumerable.Range(0, design.Count - 1).Select(i =>
+                Enumerable.Range(0, design[i]).Select(_ =>
+                    Enumerable.Range(0, design[i + 1]).Select(__ => new BitArray(geneLength, bit)).ToArray()).ToArray()).ToList();
 
-        static IEnumerable<BitArray> Genes(List<BitArray[][]> chromosome) =>
+        static List<BitArray[][]> Filled(bool bit) => Chromosome(Design, 8, bit);
+
+        internal static IEnumerable<BitArray> Genes(List<BitArray[][]> chromosome) =>
             chromosome.SelectMany(layer => layer.SelectMany(row => row));
 
         [Fact]

@@ -37,11 +37,6 @@ namespace ZavrsniRad.Tests
                 sim.RunOneFrame();
         }
 
-        static List<BitArray[][]> Chromosome(List<int> design, int geneLength, bool bit) =>
-            Enumerable.Range(0, design.Count - 1).Select(i =>
-                Enumerable.Range(0, design[i]).Select(_ =>
-                    Enumerable.Range(0, design[i + 1]).Select(__ => new BitArray(geneLength, bit)).ToArray()).ToArray()).ToList();
-
         [Fact]
         public void KeySStartsRunWhereEntitiesMoveAndLoseEnergy()
         {
@@ -78,8 +73,8 @@ namespace ZavrsniRad.Tests
             sim.Start(10, design, 16, 0);
             var entitys = Field<List<Entity>>(sim, "entitys");
             Entity first = entitys[0], second = entitys[1];
-            first.Nn = new NeuralNetwork(Chromosome(design, 16, true), design, -4, 4);
-            second.Nn = new NeuralNetwork(Chromosome(design, 16, false), design, -4, 4);
+            first.Nn = new NeuralNetwork(GeneticAlgorithmTests.Chromosome(design, 16, true), design, -4, 4);
+            second.Nn = new NeuralNetwork(GeneticAlgorithmTests.Chromosome(design, 16, false), design, -4, 4);
             first.EnergyConsumed = 100000;
             second.EnergyConsumed = 90000;
 
@@ -98,7 +93,7 @@ namespace ZavrsniRad.Tests
             // With no mutation, every child gene is the second parent's zeros up to a point and
             // the first parent's ones after it.
             foreach (Entity child in entitys.Where(e => e != first && e != second))
-                foreach (BitArray gene in child.Nn.Chromosome.SelectMany(l => l.SelectMany(r => r)))
+                foreach (BitArray gene in GeneticAlgorithmTests.Genes(child.Nn.Chromosome))
                 {
                     bool[] bits = gene.Cast<bool>().ToArray();
                     Assert.False(bits[0]);
@@ -246,7 +241,7 @@ namespace ZavrsniRad.Tests
         }
 
         static (Vector2, float, int[]) Snapshot(Entity e) => (e.EntityPosition, e.AngleOfMovement,
-            e.Nn.Chromosome.SelectMany(l => l.SelectMany(r => r)).Select(g => { var a = new int[1]; g.CopyTo(a, 0); return a[0]; }).ToArray());
+            GeneticAlgorithmTests.Genes(e.Nn.Chromosome).Select(g => { var a = new int[1]; g.CopyTo(a, 0); return a[0]; }).ToArray());
 
         [Fact]
         public void LoadOfMissingFileReturnsItsError()
