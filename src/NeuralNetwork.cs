@@ -124,7 +124,7 @@ namespace ZavrsniRad
         {
             if (bitArray[bitArray.Count - 1])
             {
-                return BitArrayToInt32(bitArray) / Math.Pow(2, bitArray.Count - 1) * minValue;
+                return (BitArrayToInt32(bitArray) & ~(1 << (bitArray.Count - 1))) / Math.Pow(2, bitArray.Count - 1) * minValue;
             }
             else
             {

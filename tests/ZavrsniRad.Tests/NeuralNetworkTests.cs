@@ -13,7 +13,7 @@ namespace ZavrsniRad.Tests
         public void OutputOfKnownChromosome()
         {
             // 4 bit genes with weights in [-4, 4]: 4 (0100) gives 4/8 * 4 = 2, 9 (1001) has the top
-            // bit set and gives 9/8 * -4 = -4.5, 2 (0010) gives 1.
+            // bit set and gives 1/8 * -4 = -0.5, 2 (0010) gives 1.
             var chromosome = new List<BitArray[][]>
             {
                 new[] { new[] { Gene(4) }, new[] { Gene(9) } },
@@ -23,7 +23,7 @@ namespace ZavrsniRad.Tests
 
             List<double> output = nn.CalculateOutput(new List<double> { 1, 0.5 });
 
-            double hidden = Math.Tanh(1 * 2 + 0.5 * -4.5);
+            double hidden = Math.Tanh(1 * 2 + 0.5 * -0.5);
             Assert.Single(output);
             Assert.Equal(1 / (1 + Math.Exp(-hidden)), output[0], 12);
         }
