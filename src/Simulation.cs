@@ -303,9 +303,10 @@ namespace ZavrsniRad
                     // everything that picks parents relies on the ordering Entity defines for
                     // Sort.
                     entitys.Sort(); //Sortiranje jedinki po starosti (hvatanje najbolje jedinke)
-                    // The run pauses once the best entity has consumed more than
-                    // simulationStopEnergy, which is 30 * 5000 = 150000 with the starting values.
-                    if (entitys[0].EnergyConsumed > simulationStopEnergy)
+                    // The run pauses once per trial, when the best entity has consumed more than
+                    // simulationStopEnergy, which is 30 * 5000 = 150000 with the starting values;
+                    // U then lets it go on.
+                    if (!eofTrial && entitys[0].EnergyConsumed > simulationStopEnergy)
                     {
                         foreach (var entitet in entitys)
                         {
@@ -450,6 +451,7 @@ namespace ZavrsniRad
                     sumOfEnergyConsumed = 0;
                     currentGeneration = 0;
                     entitysCount = 0;
+                    eofTrial = false;
 
                     populationNumber = _populationNumber;
                     nnDesign = _nnDesign;
@@ -1149,6 +1151,7 @@ namespace ZavrsniRad
                 sumOfEnergyConsumed = 0;
                 currentGeneration = 0;
                 entitysCount = 0;
+                eofTrial = false;
 
                 food.Clear();
                 entitys.Clear();

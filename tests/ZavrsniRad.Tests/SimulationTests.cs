@@ -147,6 +147,7 @@ namespace ZavrsniRad.Tests
             Press(sim, Keys.S);
             var entitys = Field<List<Entity>>(sim, "entitys");
             entitys[0].EnergyConsumed = 30 * 5000 + 1;
+            Press(sim, Keys.F5);
 
             sim.RunOneFrame();
             var positions = entitys.Select(e => e.EntityPosition).ToList();
@@ -154,7 +155,14 @@ namespace ZavrsniRad.Tests
 
             Assert.True(Field<bool>(sim, "pausedSimulation"));
             Assert.True(Field<double>(sim, "avgEnergy") >= (30 * 5000 + 1) / 50.0);
+            // Counted once, though the loop ran on for the rest of the five steps.
+            Assert.True(Field<double>(sim, "sumOfEnergyConsumed") < 2 * (30 * 5000 + 1));
             Assert.Equal(positions, entitys.Select(e => e.EntityPosition));
+
+            Press(sim, Keys.U);
+            sim.RunOneFrame();
+            Assert.False(Field<bool>(sim, "pausedSimulation"));
+            Assert.NotEqual(positions, entitys.Select(e => e.EntityPosition));
         }
 
         [Fact]
