@@ -1159,11 +1159,14 @@ namespace ZavrsniRad
                 ga = new GeneticAlgorithm(populationNumber, nnDesign, geneLength, mutationRate);
 
                 CreateNewFood(foodNumber);
-                startedSimulation = true;
 
                 // Population and food are loaded only after the parameters, because both readers
                 // size their loops from nnDesign, geneLength and foodNumber that were just read.
-                return (LoadPopulation(location, number)) + (LoadFood(location));
+                string result = (LoadPopulation(location, number)) + (LoadFood(location));
+                // Update needs two parents and foodNumber food sources, so a short or missing file
+                // leaves the run stopped.
+                startedSimulation = entitys.Count >= 2 && food.Count == foodNumber;
+                return result;
 
             }
             catch (Exception ex)

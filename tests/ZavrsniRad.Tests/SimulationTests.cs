@@ -260,6 +260,15 @@ namespace ZavrsniRad.Tests
 
             Assert.Contains("zavrsni-missing.parameters.bin", message);
             Assert.False(Field<bool>(sim, "startedSimulation"));
+
+            // Saved before S, so the population file holds no entity.
+            string location = Path.Combine(Path.GetTempPath(), "zavrsni-" + Guid.NewGuid());
+            sim.Save(location);
+            Assert.DoesNotContain("Entity loading - Success!", sim.Load(location, 10));
+            Assert.False(Field<bool>(sim, "startedSimulation"));
+            sim.RunOneFrame();
+            foreach (string file in Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(location) + ".*"))
+                File.Delete(file);
         }
     }
 }
