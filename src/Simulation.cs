@@ -590,9 +590,7 @@ namespace ZavrsniRad
                     food[i].Energy -= foodEatingSpeed; //Oduzimanje energije od izvora 
                     e.Energy += foodEatingSpeed; //Prenosenje energije na jedinku
                     
-                    // EnergyConsumed grows by the food source's remaining energy, not by the
-                    // amount taken this step.
-                    e.EnergyConsumed += food[i].Energy;
+                    e.EnergyConsumed += foodEatingSpeed;
                 }
             }
 

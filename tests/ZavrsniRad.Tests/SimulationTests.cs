@@ -110,13 +110,14 @@ namespace ZavrsniRad.Tests
             var food = Field<List<Food>>(sim, "food");
             Entity eater = entitys[0];
             Food meal = food[0], empty = food[1];
-            eater.EntityPosition = meal.FoodPosition;
+            // Off the field, so no other food is within reach.
+            meal.FoodPosition = eater.EntityPosition = new Vector2(-500, -500);
             empty.Energy = 0.1;
 
             sim.RunOneFrame();
 
             Assert.True(meal.Energy <= 200 - 15 - 0.2 + 1e-9);
-            Assert.True(eater.EnergyConsumed >= meal.Energy);
+            Assert.Equal(15, eater.EnergyConsumed - eater.EnergyFromOtherEntitys);
             Assert.DoesNotContain(empty, food);
             Assert.Equal(40, food.Count);
         }
