@@ -792,7 +792,7 @@ namespace ZavrsniRad
                 foodMaxValue = 1;
                 for (int j = 0; j < foodEyeValues.Count(); j++) //Definira se svaka vrijednost ulaznog sloja
                 {
-                    foodEyeValues[j] = 1;
+                    foodEyeValues[j] = 0;
                 }
             }
             for (int i = 0; i < foodEyeValues.Count(); i++)
