@@ -245,6 +245,11 @@ namespace ZavrsniRad.Tests
                 sim.RunOneFrame();
                 Assert.True(Field<bool>(sim, "startedSimulation"));
             }
+            DeleteRun(location);
+        }
+
+        static void DeleteRun(string location)
+        {
             foreach (string file in Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(location) + ".*"))
                 File.Delete(file);
         }
@@ -268,8 +273,7 @@ namespace ZavrsniRad.Tests
             Assert.DoesNotContain("Entity loading - Success!", sim.Load(location, 10));
             Assert.False(Field<bool>(sim, "startedSimulation"));
             sim.RunOneFrame();
-            foreach (string file in Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(location) + ".*"))
-                File.Delete(file);
+            DeleteRun(location);
         }
     }
 }
