@@ -87,13 +87,13 @@ namespace ZavrsniRad
             for (int i = 0; i < MatrixDesign.Count()-1; i++)
             {
                 double[][] value = new double[MatrixDesign[i]][];
-                BitArray[][] chromosomeGeneration = chromosome[i];
+                BitArray[][] chromosomeLayer = chromosome[i];
                 for (int j = 0; j < MatrixDesign[i]; j++)
                 {
                     value[j] = new double[MatrixDesign[i+1]];
                     for (int k = 0; k < MatrixDesign[i + 1]; k++)
                     {
-                        value[j][k] = BitArrayToWeight(chromosomeGeneration[j][k],minWeight,maxWeight);
+                        value[j][k] = BitArrayToWeight(chromosomeLayer[j][k],minWeight,maxWeight);
                     }
                 }
                 WeightMatrix.Add(value);

@@ -98,7 +98,7 @@ namespace ZavrsniRad
         List<string> entityInformationStrings; //Informacije o jedinkama
         List<string> simulationInformationStrings; //Informacije o simulaciji
 
-        int currentGeneration, entitysCount;
+        int currentGeneration, depletedEntitysCount;
         double sumOfEnergyConsumed;
 
         int numberOfEntityCreated;
@@ -450,7 +450,7 @@ namespace ZavrsniRad
                     //Rezultat
                     sumOfEnergyConsumed = 0;
                     currentGeneration = 0;
-                    entitysCount = 0;
+                    depletedEntitysCount = 0;
                     eofTrial = false;
 
                     populationNumber = _populationNumber;
@@ -552,10 +552,10 @@ namespace ZavrsniRad
 
                 CreateEntityFromParents(entitys[0].Nn.Chromosome, entitys[1].Nn.Chromosome);
                 entitys.Remove(e); //Uklonjenje jedinki
-                entitysCount++;
+                depletedEntitysCount++;
                 // The generation is the number of replaced entities divided by the population
                 // size, e.g. 125 deaths with 50 entities gives generation 2.
-                currentGeneration = entitysCount / populationNumber; //Generacije od 0
+                currentGeneration = depletedEntitysCount / populationNumber; //Generacije od 0
 
             }
         }
@@ -1148,7 +1148,7 @@ namespace ZavrsniRad
 
                 sumOfEnergyConsumed = 0;
                 currentGeneration = 0;
-                entitysCount = 0;
+                depletedEntitysCount = 0;
                 eofTrial = false;
 
                 food.Clear();
