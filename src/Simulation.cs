@@ -630,8 +630,7 @@ namespace ZavrsniRad
             //Nasumicna lokacija
 
             Entity e = new Entity(randomLocation, rand.Next(360), entityEnergy, entityRotateSpeed, entityForwardSpeed);
-            NeuralNetwork nn = new NeuralNetwork(ga.RandomBitArrayChromosome(), nnDesign, neuralNetworkMinWeight, neuralNetworkMaxWeight);
-            e.Nn = nn;
+            e.Nn = new NeuralNetwork(ga.RandomBitArrayChromosome(), nnDesign, neuralNetworkMinWeight, neuralNetworkMaxWeight);
             entitys.Add(e);
             numberOfEntityCreated++;
         }
@@ -660,8 +659,7 @@ namespace ZavrsniRad
         {
             //Kalkulacija nove tocke
 
-            Vector2 calculatedPoint;
-            calculatedPoint = new Vector2();
+            Vector2 calculatedPoint = new Vector2();
             // Subtracting 90 degrees makes angle 0 point up on screen, where Y grows downward, so
             // 0 gives a point directly above the position.
             calculatedPoint.X = (float)(Math.Cos(MathHelper.ToRadians(angle - 90)) * viewDistance);
@@ -676,7 +674,7 @@ namespace ZavrsniRad
 
             double min = visibilityRange;
             double obstalceProximityValue;
-            double c;
+            double energyValue;
             List<double> inputs = new List<double>();
 
             foodEyeValues.Clear();
@@ -819,17 +817,17 @@ namespace ZavrsniRad
             // at 255 and above it jumps to 1.
             if (entitys[index].Energy < 255) //Ukoliko je energija jedinke manja od 255
             {
-                c = entitys[index].Energy / entityMaxEnergy; //Računanje energije jedinki u odnosu na maksimalnu vrijednost
+                energyValue = entitys[index].Energy / entityMaxEnergy; //Računanje energije jedinki u odnosu na maksimalnu vrijednost
             }
             else //Ukoliko energija nije manja od 255
             {
-                c = 1f; //Njena maksimalna vrijednost
+                energyValue = 1; //Njena maksimalna vrijednost
             }
 
             // Inputs are appended in this order: three food eyes, three entity eyes, proximity,
             // energy; this is the 8 the first nnDesign entry must match.
             inputs.Add(obstalceProximityValue); //Ulazne vrijednosti (u ocima) se prosljeduju iz obstalceProximityValue u inputs
-            inputs.Add(c); //Istovjentno kao u gornjem slučaju
+            inputs.Add(energyValue); //Istovjentno kao u gornjem slučaju
             return inputs; //Vraća se lista ulaza
         }
 
@@ -908,8 +906,7 @@ namespace ZavrsniRad
                 // Color constructor limits the value to 255.
                 a = (int)Math.Pow(value, 2);
             }
-            Color c = new Color(r, g, b, a); //Stvaranje nove boje
-            return c;
+            return new Color(r, g, b, a); //Stvaranje nove boje
         }
 
         public void DrawStrings(List<string> strings, SpriteBatch sprBatch, Vector2 startLocation, SpriteFont spriteFont, Color color)
